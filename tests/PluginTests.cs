@@ -12,9 +12,8 @@ public sealed class PluginTests : IDisposable {
     const string ConfigPath = "BepInEx/config/" + Plugin.Id + ".cfg";
     static readonly string[] Recipes = { "$item_sword_iron;Iron sword;Железный меч", "$item_sword_bronze;Bronze sword;Бронзовый меч", "$item_axe_iron;Iron axe;Железный топор", "$item_yule_tree;Yule tree;Ёлка", ";;" };
     Host host;
-    public PluginTests() { Directory.CreateDirectory("BepInEx/config"); File.Delete(ConfigPath); }
-    public void Dispose() { File.Delete(ConfigPath); if (host == null) return; host.Act("unload"); UnityEngine.Object.Destroy(host.Inventory.gameObject); UnityEngine.Object.Destroy(EventSystem.current.gameObject); }
-    Host Open(string settings = "") { File.WriteAllText(ConfigPath, "[Appearance]\n" + settings); host = new Host(Recipes); host.Act("open"); return host; }
+    public void Dispose() { if (host == null) return; host.Act("unload"); UnityEngine.Object.Destroy(host.Inventory.gameObject); UnityEngine.Object.Destroy(EventSystem.current.gameObject); }
+    void Open(string settings = "") { Directory.CreateDirectory("BepInEx/config"); File.WriteAllText(ConfigPath, "[Appearance]\n" + settings); host = new Host(Recipes); host.Act("open"); }
     RectTransform FieldRect => (RectTransform)host.Field.transform;
     static bool KeysBlocked => Chat.instance.HasFocus();
 
