@@ -51,6 +51,6 @@ public sealed class Host {
     }
     static void Main(string[] args) {
         var host = new Host(File.ReadAllLines(args[0]));
-        for (string action; (action = Console.ReadLine()) != null;) if (action.Trim() != "") { host.Act(action.Trim()); Console.WriteLine("> " + action.Trim() + "\n" + host.Describe()); }
+        for (string action; (action = Console.ReadLine()?.Trim()) != null;) if (action != "") { host.Act(action); Console.WriteLine("> " + action + "\n" + host.Describe()); }
     }
 }
